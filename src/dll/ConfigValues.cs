@@ -64,7 +64,7 @@ namespace TelviRel
         }
         public string getConfigFile() {
             if (this.configFile == "") {
-                this.configFile = "Data\\socrates.ini";
+                this.configFile = "Data/socrates.ini";
             }
             return this.configFile;
         }
@@ -76,7 +76,7 @@ namespace TelviRel
         }
         public void setDataDir(string newDataDir) {
             if (!Directory.Exists(newDataDir)) {
-                newDataDir = "..\\..\\" + newDataDir;
+                newDataDir = "../../" + newDataDir;
             }
             Console.WriteLine(newDataDir);
             this.dataDir = newDataDir;
@@ -270,8 +270,8 @@ namespace TelviRel
          * */
         public int readConfigFile(string filePath) {
             if (!File.Exists(filePath)) {
-                if (File.Exists("..\\..\\" + filePath)) {
-                    filePath = "..\\..\\" + filePath;
+                if (File.Exists("../../" + filePath)) {
+                    filePath = "../../" + filePath;
                 } else {
                     return 1;
                 }

@@ -16,7 +16,7 @@ namespace TelviRel
         //Clase que trabaja con la cache xml.
         private XmlDocument doc;
         //filePath del fichero de cache.
-        private const string filename = "Data\\Socrates\\socrates.db";
+        private const string filename = "Data/Socrates/socrates.db";
 
         /*
          * Creador de la clase, elimina el fichero de la cache si existe y 

@@ -117,7 +117,7 @@ namespace TelviRel
         {
             //Debug
             LOG log = new LOG();
-            log.setLogFile("Data\\Socrates\\readTransactionLog.log");
+            log.setLogFile("Data/Socrates/readTransactionLog.log");
             log.openLogFile(false);
             log.writeToLog("Comprobando fichero " + filePath);
             //Abrimos el fichero
@@ -165,7 +165,7 @@ namespace TelviRel
         public int updateSesionSQLite()
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\updateSesionSQLite.log");
+            log.setLogFile("./Data/Socrates/updateSesionSQLite.log");
             log.openLogFile(false);
             try
             {
@@ -195,7 +195,7 @@ namespace TelviRel
         public int sendLogsSQLite()
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\sendLogSQLite.log");
+            log.setLogFile("./Data/Socrates/sendLogSQLite.log");
             log.openLogFile(false);
             try
             {
@@ -222,7 +222,7 @@ namespace TelviRel
         public void testeSendLog(int repeticiones)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\testeSendLog.log");
+            log.setLogFile("./Data/Socrates/testeSendLog.log");
             log.openLogFile(false);
             string respuesta = "";
             for (int entrada = 1; entrada <= repeticiones; entrada++)
@@ -258,7 +258,7 @@ namespace TelviRel
         {
             //Debug
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\read" + fileType + ".log");
+            log.setLogFile("./Data/Socrates/read" + fileType + ".log");
             log.openLogFile(false);
             //Serán los resultados del envío del fichero si van mal mostraran con un valor distinto de 0
             int result = 0;
@@ -270,7 +270,7 @@ namespace TelviRel
                 }
                 //Obtenemos los ficheros del directorio de logs generado por El SFM
                 string[] filePaths;
-                String path = ".\\Temp";
+                String path = "./Temp";
                 string dest = (extension == "smklog") ? "SFM" : "Socrates";
                 filePaths = Directory.GetFiles(path);
                 foreach (string filePath in filePaths)
@@ -330,7 +330,7 @@ namespace TelviRel
         {
             //Debug
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\sendFTPFile.log");
+            log.setLogFile("./Data/Socrates/sendFTPFile.log");
             log.openLogFile(false);
             //0 si todo va correctamente , 3 si ha habido un error.
             int result = 0;
@@ -465,12 +465,12 @@ namespace TelviRel
         public int generateSharedFolder() {
             int result = 0;
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\generateSharedFolder.log");
+            log.setLogFile("./Data/Socrates/generateSharedFolder.log");
             log.openLogFile(false);
             try
             {
                 //Creamos el directorio
-                string directory = "C:\\Telemetry";
+                string directory = "C:/Telemetry";
                 string sharedDirectory = "Telemetry";
                 string description = "Directorio generado automáticamente por el batch de Socrates.";
                 bool exists = Directory.Exists(directory);
@@ -602,14 +602,14 @@ namespace TelviRel
         {
             int result = 0;
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\copyFilesIntoSharedFolder.log");
+            log.setLogFile("./Data/Socrates/copyFilesIntoSharedFolder.log");
             log.openLogFile(false);
             try
             {
                 //Obtenemos los ficheros del directorio de logs generado por El SFM
                 string[] filePaths;
-                String path = ".\\Temp";
-                String pathDest = "C:\\Telemetry";
+                String path = "./Temp";
+                String pathDest = "C:/Telemetry";
                 filePaths = Directory.GetFiles(path);
                     
                 foreach (string filePath in filePaths) {
@@ -629,7 +629,7 @@ namespace TelviRel
                     //Los ficheros cumplen requisitos
                     if (copiar)
                     {
-                        string dest = pathDest + "\\" + file;
+                        string dest = pathDest + "/" + file;
                         if (ext == ".smkt") {
                             //Convierto la extension a csv
                             dest = Path.ChangeExtension(dest, ".csv"); //Path.ChangeExtension throws an ArgumentException if the path specified (input) contains one or more of the invalid characters
@@ -667,13 +667,13 @@ namespace TelviRel
         {
             int result = 0;
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\cleanSharedFolder.log");
+            log.setLogFile("./Data/Socrates/cleanSharedFolder.log");
             log.openLogFile(false);
             try
             {
                 //Obtenemos los ficheros de la carpeta compartida
                 string[] filePaths;
-                String pathDest = "C:\\Telemetry";
+                String pathDest = "C:/Telemetry";
                 filePaths = Directory.GetFiles(pathDest);
 
                 foreach (string filePath in filePaths)

@@ -72,11 +72,11 @@ namespace TelviRel
                 }
                 if (this.serviceName != "")
                 {
-                    myLog.setLogFile("Data\\Socrates\\SocratesDLL_" + this.serviceName + ".log");
+                    myLog.setLogFile("Data/Socrates/SocratesDLL_" + this.serviceName + ".log");
                 }
                 else
                 {
-                    myLog.setLogFile("Data\\Socrates\\SocratesDLL.log");
+                    myLog.setLogFile("Data/Socrates/SocratesDLL.log");
                 }
                 myLog.openLogFile(false);
                 #region Logout
@@ -95,7 +95,7 @@ namespace TelviRel
                 {
                     checkConnection = "N";
                 }
-                String xslTransform = this.cfg.getDataDir() + "\\" + this.serviceName + ".xsl";
+                String xslTransform = this.cfg.getDataDir() + "/" + this.serviceName + ".xsl";
                 String xmlOut       = XML.buildSOAPMessage(this.message, xslTransform, "utf-8");
                 try
                 {
@@ -286,7 +286,7 @@ namespace TelviRel
                             break;
                     }
                 }
-                xslTransform = this.cfg.getDataDir() + "\\" + this.serviceName + "Result.xsl";
+                xslTransform = this.cfg.getDataDir() + "/" + this.serviceName + "Result.xsl";
                 outMessage   = XML.buildSOAPMessage(outMessageWs, xslTransform, "utf-8");
                 myLog.writeToLog("SoapResponse: " + outMessage);
             }
@@ -378,7 +378,7 @@ namespace TelviRel
             {
                 endPoint                = this.cfg.getEndPoint();
                 Console.WriteLine("endPoint: " + endPoint);
-                String xslTransform = this.cfg.getDataDir() + "\\checkWS.xsl";
+                String xslTransform = this.cfg.getDataDir() + "/checkWS.xsl";
                 String xmlOut       = XML.buildSOAPMessage(buildCheckWS(), xslTransform, "utf-8");
                 Console.WriteLine("checkWS");
                 Console.WriteLine(xmlOut);

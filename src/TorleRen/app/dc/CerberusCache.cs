@@ -8,7 +8,7 @@ namespace TorleRen
 	{
 		private XmlDocument     doc;
 
-		private string          filename           = "Data\\Cerberus\\localCache.db";
+		private string          filename           = "Data/Cerberus/localCache.db";
 
 		public CerberusCache()
 		{

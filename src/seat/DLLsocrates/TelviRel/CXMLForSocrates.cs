@@ -83,7 +83,7 @@ namespace TelviRel
         public int insertMembers(string studentsList)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\members.log");
+            log.setLogFile("./Data/Socrates/members.log");
             log.openLogFile(false);
             log.writeToLog(studentsList);
             log.closeLog();
@@ -107,7 +107,7 @@ namespace TelviRel
         public string recuperaMemberSQLite(string message)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\recuperaMember.log");
+            log.setLogFile("./Data/Socrates/recuperaMember.log");
             log.openLogFile(false);
 
             string strResponse = "";
@@ -117,7 +117,7 @@ namespace TelviRel
                  xml.LoadXml(message);
                  log.writeToLog("MESSAGE\n" + message);
 
-                 XmlTextWriter xtw = new XmlTextWriter(".\\Data\\Socrates\\recuperaMember.xml", Encoding.UTF8);
+                 XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/recuperaMember.xml", Encoding.UTF8);
                  xtw.Formatting = Formatting.Indented;
                  xtw.WriteStartDocument();
 
@@ -149,7 +149,7 @@ namespace TelviRel
                 // Recoger respuesta
                 log.writeToLog("Cargo el fichero de respuesta...");
 
-                string file = ".\\Data\\Socrates\\responseMember.xml";
+                string file = "./Data/Socrates/responseMember.xml";
 
                 //Pass the file path and file name to the StreamReader constructor
                 StreamReader sr = new StreamReader(file);
@@ -185,7 +185,7 @@ namespace TelviRel
         public void anadeNuevoMemberSQLite(string serverResponse, string message)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\anadeMember.log");
+            log.setLogFile("./Data/Socrates/anadeMember.log");
             log.openLogFile(false);
 
             try
@@ -194,7 +194,7 @@ namespace TelviRel
                 xml.LoadXml(serverResponse);
                 log.writeToLog("SERVERRESPONSE\n" + serverResponse);
 
-                XmlTextWriter xtw = new XmlTextWriter(".\\Data\\Socrates\\anadeMember.xml", Encoding.UTF8);
+                XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/anadeMember.xml", Encoding.UTF8);
                 xtw.Formatting = Formatting.Indented;
                 xtw.WriteStartDocument();
 
@@ -251,11 +251,11 @@ namespace TelviRel
         public void actFingerPrint(ref string request, string offLine)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\actFingerPrint.log");
+            log.setLogFile("./Data/Socrates/actFingerPrint.log");
             log.openLogFile(false);
             try
             {
-                XmlTextWriter xtw = new XmlTextWriter(".\\Data\\Socrates\\actFingerPrint.xml", Encoding.UTF8);
+                XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/actFingerPrint.xml", Encoding.UTF8);
                 xtw.Formatting = Formatting.Indented;
                 xtw.WriteStartDocument();
 
@@ -289,7 +289,7 @@ namespace TelviRel
                 wmi.dbFunc(transac);
 
                 // Recoger respuesta
-                string pathFicheroRes = ".\\Data\\Socrates\\responseActFingerPrint.xml";
+                string pathFicheroRes = "./Data/Socrates/responseActFingerPrint.xml";
 
                 StreamReader sr = new StreamReader(pathFicheroRes);
                 string request2 = sr.ReadToEnd();
@@ -338,7 +338,7 @@ namespace TelviRel
         public void actBBDDSQLite(string serverResponse, string message)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\actBBDDSQLite.log");
+            log.setLogFile("./Data/Socrates/actBBDDSQLite.log");
             log.openLogFile(false);
 
             try
@@ -347,7 +347,7 @@ namespace TelviRel
                 xml.LoadXml(serverResponse);
                 log.writeToLog("SERVERRESPONSE\n" + serverResponse);
 
-                XmlTextWriter xtw = new XmlTextWriter(".\\Data\\Socrates\\anadeMember.xml", Encoding.UTF8);
+                XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/anadeMember.xml", Encoding.UTF8);
                 xtw.Formatting = Formatting.Indented;
                 xtw.WriteStartDocument();
 
@@ -404,7 +404,7 @@ namespace TelviRel
         public string creaSesionSQLite(string xmlOut, string tipo, string message)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\creaSesionSQLite.log");
+            log.setLogFile("./Data/Socrates/creaSesionSQLite.log");
             log.openLogFile(false);
 
             string xmlPath;
@@ -412,7 +412,7 @@ namespace TelviRel
 
             if (tipo == "session_begin")
             {
-                xmlPath = ".\\Data\\Socrates\\newSession.xml";
+                xmlPath = "./Data/Socrates/newSession.xml";
 
                 transac[0] = "newSession";
 
@@ -447,7 +447,7 @@ namespace TelviRel
             }
             else
             {
-                xmlPath = ".\\Data\\Socrates\\endSession.xml";
+                xmlPath = "./Data/Socrates/endSession.xml";
 
                 transac[0] = "endSession";
             }
@@ -467,7 +467,7 @@ namespace TelviRel
             // Recoger respuesta
             if (tipo=="session_begin") 
             {
-                string file = ".\\Data\\Socrates\\newSessionResponse.xml";
+                string file = "./Data/Socrates/newSessionResponse.xml";
                 //Pass the file path and file name to the StreamReader constructor
                 StreamReader sr = new StreamReader(file);
                 //Read the whole file
@@ -497,13 +497,13 @@ namespace TelviRel
         public string saveStudentPicture(string message)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\saveStudentPicture.log");
+            log.setLogFile("./Data/Socrates/saveStudentPicture.log");
             log.openLogFile(false);
 
             string xmlPath;
             string[] transac = { "saveStudentPicture" };
 
-            xmlPath = ".\\Data\\Socrates\\saveStudentPicture.xml";
+            xmlPath = "./Data/Socrates/saveStudentPicture.xml";
 
 
             StreamWriter sw = File.CreateText(xmlPath);
@@ -517,7 +517,7 @@ namespace TelviRel
             string sessionId = "";
 
             // Recoger respuesta
-            string file = ".\\Data\\Socrates\\saveStudentPictureResponse.xml";
+            string file = "./Data/Socrates/saveStudentPictureResponse.xml";
             //Pass the file path and file name to the StreamReader constructor
             StreamReader sr = new StreamReader(file);
             //Read the whole file
@@ -549,14 +549,14 @@ namespace TelviRel
         public string checkUserActiveSQLite(string message)
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\checkUserActive.log");
+            log.setLogFile("./Data/Socrates/checkUserActive.log");
             log.openLogFile(false);
 
             string strResponse = "";
             try
             {
              
-                string xmlPath = ".\\Data\\Socrates\\checkUserActive.xml";
+                string xmlPath = "./Data/Socrates/checkUserActive.xml";
 
                 // Creamos el xmlin 
                 log.writeToLog("Creo el xml de entrada...");
@@ -573,7 +573,7 @@ namespace TelviRel
                 // Recogemos respuesta
                 log.writeToLog("Cargo el xml de respuesta...");
 
-                string file = ".\\Data\\Socrates\\checkActiveUserResponse.xml";
+                string file = "./Data/Socrates/checkActiveUserResponse.xml";
 
                 //Cargamos el contenido
                 StreamReader sr = new StreamReader(file);
@@ -608,13 +608,13 @@ namespace TelviRel
         public void insertActiveUserSQLite(string message) 
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\insertUserActive.log");
+            log.setLogFile("./Data/Socrates/insertUserActive.log");
             log.openLogFile(false);
 
             try
             {
 
-                string xmlPath = ".\\Data\\Socrates\\insertUserActive.xml";
+                string xmlPath = "./Data/Socrates/insertUserActive.xml";
 
                 // Creamos el xmlin 
                 log.writeToLog("Creo el xml de entrada...");
@@ -642,7 +642,7 @@ namespace TelviRel
         public string checkLogoutSQLite()
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\logoutUserActive.log");
+            log.setLogFile("./Data/Socrates/logoutUserActive.log");
             log.openLogFile(false);
 
             string strResponse = "";
@@ -654,7 +654,7 @@ namespace TelviRel
                 wmi.dbFunc(transac);
 
                 // Recogemos respuesta
-                string file = ".\\Data\\Socrates\\logoutUserActiveResponse.xml";
+                string file = "./Data/Socrates/logoutUserActiveResponse.xml";
 
                 //Cargamos el contenido
                 StreamReader sr = new StreamReader(file);
@@ -683,7 +683,7 @@ namespace TelviRel
         public string refreshUserActive()
         {
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\refreshUserActive.log");
+            log.setLogFile("./Data/Socrates/refreshUserActive.log");
             log.openLogFile(false);
 
             string strResponse = "";
@@ -713,7 +713,7 @@ namespace TelviRel
         {
             // Creamos el log
             LOG log = new LOG();
-            log.setLogFile(".\\Data\\Socrates\\CerberusCache.log");
+            log.setLogFile("./Data/Socrates/CerberusCache.log");
             log.openLogFile(false);
 
             log.writeToLog("Comienzo [readFromCerberusCache]");
