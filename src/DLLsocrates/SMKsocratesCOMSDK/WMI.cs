@@ -100,7 +100,7 @@ namespace SMKCOM
         /**
          * Guarda un log que no se pudo enviar, para que sendLogsSQLite lo reenvíe.
          * */
-        public void guardaLog(string serialNumber, string hwid, string header, string message, string extra, string origin)
+        internal void guardaLog(string serialNumber, string hwid, string header, string message, string extra, string origin)
         {
             using (SqliteConnection con = abreBBDD())
             {
