@@ -51,6 +51,8 @@ def answer(body, action, code):
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = 'HTTP/1.1'
+
     def do_POST(self):
         body = self.rfile.read(int(self.headers.get('Content-Length') or 0))
         action = (self.headers.get('SOAPAction') or '').strip('"')
