@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Threading;
 using SMKCOM;
 using TelviRel;
 using Xunit;
@@ -54,8 +55,8 @@ namespace Socrates.Tests
             cerberusCache("true");
             string answer = send(message("login4"))[0];
             Assert.Equal("Invitado", XML.getElement(answer, "STUDENT_NAME"));
-            Assert.Equal("1", XML.getElement(answer, "LECTURE_ID"));
-            Assert.Equal("2", XML.getElement(answer, "UNIT_ID"));
+            Assert.Equal("12", XML.getElement(answer, "LECTURE_ID"));
+            Assert.Equal(new[] { "3", "4" }, XML.getAllElements(answer, "UNIT_ID"));
         }
 
         [Fact]
@@ -79,6 +80,7 @@ namespace Socrates.Tests
             Assert.Equal("0", XML.getElement(send(message("session_end4", "SESSION_ID", second))[0], "RETURN_CODE"));
             Assert.IsType<string>(sql("SELECT end_time FROM sessions WHERE id = " + second));
             Assert.Equal(System.DBNull.Value, sql("SELECT end_time FROM sessions WHERE id = " + first));
+            Assert.Equal("FP-S", sql("SELECT student_fingerprint FROM sessions WHERE id = " + first));
         }
 
         [Fact]
@@ -94,10 +96,12 @@ namespace Socrates.Tests
         public void logout4AnswersTheLocalLogoutOfTheActiveUser()
         {
             new XMLControl().insertActiveUserSQLite(message("login4", "STUDENT_ID", "1001", "SERIAL_NUMBER", "PSA1"));
-            List<string> answers = send(message("logout4", "SERIAL_NUMBER", "PSA1"), 2);
+            List<string> answers = send(message("logout4", "SERIAL_NUMBER", "PSA1"));
             Assert.Equal("1001", XML.getElement(answers[0], "STUDENT_ID"));
             Assert.Equal("0", XML.getElement(answers[0], "RETURN_CODE"));
-            Assert.Equal("1", XML.getElement(send(message("logout4", "SERIAL_NUMBER", "PSA1"), 2)[0], "RETURN_CODE"));
+            Assert.Equal("1", XML.getElement(send(message("logout4", "SERIAL_NUMBER", "PSA1"))[0], "RETURN_CODE"));
+            Thread.Sleep(2000);
+            Assert.Single(answers);
         }
 
         [Fact]

@@ -142,7 +142,7 @@ namespace Socrates.Tests
                 "<cache><guest_allowed>" + guestAllowed + "</guest_allowed><guest_name>Invitado</guest_name>" +
                 "<guest_session_time>30</guest_session_time><guest_free_practice_state>1</guest_free_practice_state>" +
                 "<guest_alcohol_test_state>0</guest_alcohol_test_state>" +
-                "<guest_formative_plan>&lt;LECTURE&gt;12&lt;/LECTURE&gt;</guest_formative_plan></cache>");
+                "<guest_formative_plan>&lt;LECTURE&gt;12,3,4&lt;/LECTURE&gt;</guest_formative_plan></cache>");
         }
     }
 }

@@ -51,8 +51,8 @@ namespace SMKCOM
                         break;
                     case "newSession":
                         XmlDocument session = lee("newSession.xml");
-                        object sessionId = comando(con, "INSERT INTO sessions (student_id, instructor_id, serial_number, begin_time) VALUES ($p0, $p1, $p2, $p3); SELECT last_insert_rowid();",
-                            campo(session, "STUDENT_ID"), campo(session, "INSTRUCTOR_ID"), campo(session, "SERIAL_NUMBER"), ahora(0)).ExecuteScalar();
+                        object sessionId = comando(con, "INSERT INTO sessions (student_id, instructor_id, serial_number, begin_time, student_fingerprint, instructor_fingerprint) VALUES ($p0, $p1, $p2, $p3, $p4, $p5); SELECT last_insert_rowid();",
+                            campo(session, "STUDENT_ID"), campo(session, "INSTRUCTOR_ID"), campo(session, "SERIAL_NUMBER"), ahora(0), campo(session, "AID"), campo(session, "IID")).ExecuteScalar();
                         responde("newSessionResponse.xml", "newSession", "SESSION_ID", sessionId.ToString());
                         break;
                     case "endSession":
@@ -120,17 +120,21 @@ namespace SMKCOM
             comando(con,
                 "CREATE TABLE IF NOT EXISTS students (STUDENT_FINGERPRINT TEXT PRIMARY KEY, STUDENT_ID TEXT, STUDENT_NAME TEXT, STUDENT_AGE TEXT, STUDENT_GENDER TEXT, STUDENT_POSTAL_CODE TEXT, STUDENT_PICTURE TEXT, SERIAL_NUMBER TEXT);" +
                 "CREATE TABLE IF NOT EXISTS instructors (INSTRUCTOR_FINGERPRINT TEXT PRIMARY KEY, INSTRUCTOR_ID TEXT, INSTRUCTOR_NAME TEXT, INSTRUCTOR_PICTURE TEXT, SERIAL_NUMBER TEXT);" +
-                "CREATE TABLE IF NOT EXISTS sessions (id INTEGER PRIMARY KEY AUTOINCREMENT, student_id TEXT, instructor_id TEXT, serial_number TEXT, begin_time TEXT, end_time TEXT);" +
+                "CREATE TABLE IF NOT EXISTS sessions (id INTEGER PRIMARY KEY AUTOINCREMENT, student_id TEXT, instructor_id TEXT, serial_number TEXT, begin_time TEXT, end_time TEXT, student_fingerprint TEXT, instructor_fingerprint TEXT);" +
                 "CREATE TABLE IF NOT EXISTS active_user (student_id TEXT, instructor_id TEXT, serial_number TEXT, time TEXT);" +
                 "CREATE TABLE IF NOT EXISTS logs (id INTEGER PRIMARY KEY AUTOINCREMENT, serial_number TEXT, hwid TEXT, header TEXT, message TEXT, extra TEXT, origin TEXT);").ExecuteNonQuery();
             return con;
         }
 
         /**
-         * Guarda o reemplaza el alumno o el instructor del documento, por su huella.
+         * Guarda o reemplaza el alumno o el instructor del documento, por su huella; sin huella no guarda nada.
          * */
         private static void guardaMiembro(SqliteConnection con, XmlDocument doc, string tabla, string huella, string[] campos)
         {
+            if (campo(doc, huella) == "")
+            {
+                return;
+            }
             List<string> columnas = new List<string>(campos) { huella, "SERIAL_NUMBER" };
             List<string> valores = new List<string>();
             for (int i = 0; i < columnas.Count; i++)

@@ -62,6 +62,7 @@ namespace TelviRel
             {
                 // get the operation type
                 String operation  = XML.getOperation(this.message);
+                this.serviceName  = "";
                 foreach (String var in this.cfg.getVariables())
                 {
                     String[] list = var.Split('=');
@@ -88,6 +89,7 @@ namespace TelviRel
                     myLog.writeToLog("mensaje del servidor local:" + this.message);
                     myLog.closeLog();
                     if (callback != null) callback(this.message);
+                    return;
                 }
                 #endregion Logout
                 String checkConnection = "S";
@@ -282,7 +284,7 @@ namespace TelviRel
                             myLog.writeToLog("Guardo la foto del alumno...");
                             String resultFoto4 = this.xmlcontrol.saveStudentPicture(this.message);
                             myLog.writeToLog("Guardada la foto del alumno " + resultFoto4);
-                            outMessageWs       = this.buildSaveStudentPictureResponseNoConnect();
+                            outMessageWs       = this.buildSaveStudentPicture4ResponseNoConnect();
                             break;
                     }
                 }

@@ -75,6 +75,7 @@ namespace TelviRel
             catch (Exception e)
             {
                 Console.WriteLine("ERROR (getIdFromFP): " + e.Message);
+                return (int)TorleRen.ErrorNum.ERROR_FIELD_NOT_FOUND;
             }
 
             return (int)TorleRen.ErrorNum.OK;
@@ -111,13 +112,14 @@ namespace TelviRel
             log.openLogFile(false);
 
             string strResponse = "";
+            XmlTextWriter xtw = null;
             try
             {
                  XmlDocument xml = new XmlDocument();
                  xml.LoadXml(message);
                  log.writeToLog("MESSAGE\n" + message);
 
-                 XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/recuperaMember.xml", Encoding.UTF8);
+                 xtw = new XmlTextWriter("./Data/Socrates/recuperaMember.xml", Encoding.UTF8);
                  xtw.Formatting = Formatting.Indented;
                  xtw.WriteStartDocument();
 
@@ -174,6 +176,7 @@ namespace TelviRel
             }
             catch (Exception e)
             {
+                if (xtw != null) xtw.Close();
                 log.writeToLog("Error recuperaMemberSQLite:\n" + e.Message + "\n"+ e.StackTrace);
                 log.closeLog();
                 Console.WriteLine("Error recuperaMemberSQLite:\n" + e.Message + "\n" + e.StackTrace);
@@ -188,13 +191,14 @@ namespace TelviRel
             log.setLogFile("./Data/Socrates/anadeMember.log");
             log.openLogFile(false);
 
+            XmlTextWriter xtw = null;
             try
             {
                 XmlDocument xml = new XmlDocument();
                 xml.LoadXml(serverResponse);
                 log.writeToLog("SERVERRESPONSE\n" + serverResponse);
 
-                XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/anadeMember.xml", Encoding.UTF8);
+                xtw = new XmlTextWriter("./Data/Socrates/anadeMember.xml", Encoding.UTF8);
                 xtw.Formatting = Formatting.Indented;
                 xtw.WriteStartDocument();
 
@@ -241,6 +245,7 @@ namespace TelviRel
             }
             catch (Exception e)
             {
+                if (xtw != null) xtw.Close();
                 log.writeToLog("Error anadeMembersSQLite:\n" + e.Message + "\n" + e.StackTrace);
                 log.closeLog();
                 Console.WriteLine("Error anadeMembersSQLite:\n" + e.Message + "\n" + e.StackTrace);
@@ -253,9 +258,10 @@ namespace TelviRel
             LOG log = new LOG();
             log.setLogFile("./Data/Socrates/actFingerPrint.log");
             log.openLogFile(false);
+            XmlTextWriter xtw = null;
             try
             {
-                XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/actFingerPrint.xml", Encoding.UTF8);
+                xtw = new XmlTextWriter("./Data/Socrates/actFingerPrint.xml", Encoding.UTF8);
                 xtw.Formatting = Formatting.Indented;
                 xtw.WriteStartDocument();
 
@@ -328,6 +334,7 @@ namespace TelviRel
             }
             catch (Exception e)
             {
+                if (xtw != null) xtw.Close();
                 log.writeToLog("Error actFingerPrint:\n" + e.Message + "\n" + e.StackTrace);
                 log.closeLog();
                 Console.WriteLine("Error actFingerPrint:\n" + e.Message + "\n" + e.StackTrace);
@@ -341,13 +348,14 @@ namespace TelviRel
             log.setLogFile("./Data/Socrates/actBBDDSQLite.log");
             log.openLogFile(false);
 
+            XmlTextWriter xtw = null;
             try
             {
                 XmlDocument xml = new XmlDocument();
                 xml.LoadXml(serverResponse);
                 log.writeToLog("SERVERRESPONSE\n" + serverResponse);
 
-                XmlTextWriter xtw = new XmlTextWriter("./Data/Socrates/anadeMember.xml", Encoding.UTF8);
+                xtw = new XmlTextWriter("./Data/Socrates/anadeMember.xml", Encoding.UTF8);
                 xtw.Formatting = Formatting.Indented;
                 xtw.WriteStartDocument();
 
@@ -393,6 +401,7 @@ namespace TelviRel
             }
             catch (Exception e)
             {
+                if (xtw != null) xtw.Close();
                 log.writeToLog("Error actBBDDSQLite:\n" + e.Message + "\n" + e.StackTrace);
                 log.closeLog();
                 Console.WriteLine("Error actBBDDSQLite:\n" + e.Message + "\n" + e.StackTrace);
@@ -406,92 +415,94 @@ namespace TelviRel
             LOG log = new LOG();
             log.setLogFile("./Data/Socrates/creaSesionSQLite.log");
             log.openLogFile(false);
-
-            string xmlPath;
-            string[] transac = new string[1];
-
-            if (tipo == "session_begin")
+            try
             {
-                xmlPath = "./Data/Socrates/newSession.xml";
+                string xmlPath;
+                string[] transac = new string[1];
 
-                transac[0] = "newSession";
-
-
-                //Añadir los datos FP de xmlOut
-                XmlDocument xmlMessage = new XmlDocument();
-                xmlMessage.LoadXml(message);
-
-                XmlNodeList aidList = xmlMessage.GetElementsByTagName("STUDENT_FINGERPRINT");
-                string valAID = aidList.Item(0).InnerText;
-
-                XmlNodeList iidList = xmlMessage.GetElementsByTagName("INSTRUCTOR_FINGERPRINT");
-                string valIID = iidList.Item(0).InnerText;
-
-                log.writeToLog("valAID: " + valAID + " >> valIID: " + valIID);
-
-                // Add ids
-                XmlDocument reqToreturn = new XmlDocument();
-                reqToreturn.LoadXml(xmlOut);
-
-                XmlElement elemAID = reqToreturn.CreateElement("AID");
-                elemAID.AppendChild(reqToreturn.CreateTextNode(valAID));
-                reqToreturn.DocumentElement.AppendChild(elemAID);
-
-                XmlElement elemIID = reqToreturn.CreateElement("IID");
-                elemIID.AppendChild(reqToreturn.CreateTextNode(valIID));
-                reqToreturn.DocumentElement.AppendChild(elemIID);
-
-
-                log.writeToLog("xmlOut\n" + xmlOut);
-            
-            }
-            else
-            {
-                xmlPath = "./Data/Socrates/endSession.xml";
-
-                transac[0] = "endSession";
-            }
-
-            StreamWriter sw = File.CreateText(xmlPath);
-            sw.WriteLine(xmlOut);
-            sw.Close();
-
-            // -- SAVE SESSION -- 
-            WMI wmi = new WMI();
-
-
-            wmi.dbFunc(transac);
-
-            string sessionId ="";
-            
-            // Recoger respuesta
-            if (tipo=="session_begin") 
-            {
-                string file = "./Data/Socrates/newSessionResponse.xml";
-                //Pass the file path and file name to the StreamReader constructor
-                StreamReader sr = new StreamReader(file);
-                //Read the whole file
-                string request = sr.ReadToEnd();
-                //Close the file
-                sr.Close();
-
-                XmlDocument xmlRequest = new XmlDocument();
-                xmlRequest.LoadXml(request);
-
-                XmlNodeList sess_msg = xmlRequest.GetElementsByTagName("SESSION_ID");
-                sessionId = sess_msg.Item(0).InnerText;
-
-                if (File.Exists(file))
+                if (tipo == "session_begin")
                 {
-                    File.Delete(file);
+                    xmlPath = "./Data/Socrates/newSession.xml";
+
+                    transac[0] = "newSession";
+
+
+                    //Añadir los datos FP de xmlOut
+                    XmlDocument xmlMessage = new XmlDocument();
+                    xmlMessage.LoadXml(message);
+
+                    XmlNodeList aidList = xmlMessage.GetElementsByTagName("STUDENT_FINGERPRINT");
+                    string valAID = aidList.Item(0).InnerText;
+
+                    XmlNodeList iidList = xmlMessage.GetElementsByTagName("INSTRUCTOR_FINGERPRINT");
+                    string valIID = iidList.Item(0).InnerText;
+
+                    log.writeToLog("valAID: " + valAID + " >> valIID: " + valIID);
+
+                    // Add ids
+                    XmlDocument reqToreturn = new XmlDocument();
+                    reqToreturn.LoadXml(xmlOut);
+
+                    XmlElement elemAID = reqToreturn.CreateElement("AID");
+                    elemAID.AppendChild(reqToreturn.CreateTextNode(valAID));
+                    reqToreturn.DocumentElement.AppendChild(elemAID);
+
+                    XmlElement elemIID = reqToreturn.CreateElement("IID");
+                    elemIID.AppendChild(reqToreturn.CreateTextNode(valIID));
+                    reqToreturn.DocumentElement.AppendChild(elemIID);
+                    xmlOut = reqToreturn.OuterXml;
+
+                    log.writeToLog("xmlOut\n" + xmlOut);
+            
                 }
+                else
+                {
+                    xmlPath = "./Data/Socrates/endSession.xml";
+
+                    transac[0] = "endSession";
+                }
+
+                StreamWriter sw = File.CreateText(xmlPath);
+                sw.WriteLine(xmlOut);
+                sw.Close();
+
+                // -- SAVE SESSION -- 
+                WMI wmi = new WMI();
+
+
+                wmi.dbFunc(transac);
+
+                string sessionId ="";
+            
+                // Recoger respuesta
+                if (tipo=="session_begin") 
+                {
+                    string file = "./Data/Socrates/newSessionResponse.xml";
+                    //Pass the file path and file name to the StreamReader constructor
+                    StreamReader sr = new StreamReader(file);
+                    //Read the whole file
+                    string request = sr.ReadToEnd();
+                    //Close the file
+                    sr.Close();
+
+                    XmlDocument xmlRequest = new XmlDocument();
+                    xmlRequest.LoadXml(request);
+
+                    XmlNodeList sess_msg = xmlRequest.GetElementsByTagName("SESSION_ID");
+                    sessionId = sess_msg.Item(0).InnerText;
+
+                    if (File.Exists(file))
+                    {
+                        File.Delete(file);
+                    }
+                }
+
+                return sessionId;
             }
-
-            log.closeLog();
-
-
-            return sessionId;
-                 
+            finally
+            {
+                log.closeLog();
+            }
         }
 
         public string saveStudentPicture(string message)
@@ -771,7 +782,7 @@ namespace TelviRel
 
                         XmlDocument xmlLecture = new XmlDocument();
                         xmlLecture.LoadXml(lecture);
-                        string unitsList = SMKCOM.XML.getElement(lecture, "LECTURE");
+                        string[] unitsList = SMKCOM.XML.getElement(lecture, "LECTURE").Split(',');
 
                         string formUnit = "<LECTURE xsi:type=\"tns:lecture4\">" +
                                                     "<LECTURE_STATE xsi:type=\"xsd:int\">0</LECTURE_STATE>" +
@@ -793,7 +804,7 @@ namespace TelviRel
                                                             "<UNIT_STARS xsi:type=\"xsd:int\">0</UNIT_STARS>",
                                                             "<UNIT_SCOREMAX xsi:type=\"xsd:int\">10</UNIT_SCOREMAX>",
                                                             "<UNIT_OBJECTIVES xsi:type=\"xsd:int\">0</UNIT_OBJECTIVES>",
-                                                            "<UNIT_OBJECTIVESMAX xsi:type=\"sd:int\">0</UNIT_OBJECTIVESMAX>",
+                                                            "<UNIT_OBJECTIVESMAX xsi:type=\"xsd:int\">0</UNIT_OBJECTIVESMAX>",
                                                         "</UNIT>");
                             formUnit += Unit; 
                         }
