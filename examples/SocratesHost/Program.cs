@@ -64,7 +64,7 @@ namespace SocratesHost
                 print("generateSharedFolder", sessions.generateSharedFolder());
                 print("copyFilesIntoSharedFolder", sessions.copyFilesIntoSharedFolder());
                 print("cleanSharedFolder", sessions.cleanSharedFolder());
-                // La pasada csv va la última: borra de Temp el resto de ficheros
+                // La pasada csv también borra de Temp los ficheros smkr
                 print("readLogFiles csv", sessions.readLogFiles("smkr", "csv"));
                 Thread.Sleep(TimeSpan.FromMinutes(1));
             }

@@ -79,7 +79,7 @@ namespace TelviRel
                 //Añadimos member a la cache
                 doc.DocumentElement.AppendChild(member);
                 //Guardamos y encriptamos el fichero
-                save();
+                if (!save()) return -1;
             } catch (XmlException err)
             {
                 Console.WriteLine("Error encontrado: {0} ", err.Message);

@@ -86,6 +86,7 @@ namespace TelviRel
                 //Borramos el fichero.
                 File.Delete(filePath);
             } catch (Exception e) {
+                sr.Close();
                 Console.WriteLine("Error readXMLFile: " + e.Message + "\n" + e.StackTrace);
                 if (File.GetLastWriteTime(filePath) < System.DateTime.Now.AddDays(-10))
                 {
@@ -96,6 +97,7 @@ namespace TelviRel
                 {
                     Console.WriteLine("El Fichero " + filePath + " fue creado: " + File.GetLastWriteTime(filePath));
                 }
+                return 3;
             }
             return 0;
         }
@@ -135,6 +137,7 @@ namespace TelviRel
                 File.Delete(filePath);
                 log.writeToLog("Fichero " + filePath + " eliminado");
             }catch(Exception e){
+                sr.Close();
                 log.writeToLog("Error readTransactionLog: " + e.Message + "\n" + e.StackTrace);
                 if (File.GetLastWriteTime(filePath) < System.DateTime.Now.AddDays(-10))
                 {
@@ -145,7 +148,10 @@ namespace TelviRel
                 {
                     log.writeToLog("El Fichero " + filePath + " fue creado: " + File.GetLastWriteTime(filePath));
                 }
+                log.closeLog();
+                return 3;
             }
+            log.closeLog();
             return 0;
         }
 
@@ -238,6 +244,7 @@ namespace TelviRel
                     log.writeToLog("Error testeSendLog:" + e);
                 }
             }
+            log.closeLog();
         }
 
         #endregion
@@ -279,7 +286,7 @@ namespace TelviRel
                     //Divido el fichero por el nombre y la extensión
                     String[] splitExt = {"."};
                     string[] file = filePath.Split(splitExt, StringSplitOptions.RemoveEmptyEntries);
-                    string ext = file[1];
+                    string ext = file[file.Length - 1];
                     log.writeToLog("Su extensión es: " + ext);
                     //Lo comparo con el que me han pasado por argumentos
                     if (extension == ext)
@@ -295,7 +302,7 @@ namespace TelviRel
                             log.writeToLog("Fichero " + filePath + "enviado correctamente a " + dest);
                         }
                     }
-                    else if (extension == "csv" || extension == "smkr")
+                    else if ((extension == "csv" || extension == "smkr") && (ext == "csv" || ext == "smkr"))
                     {
                         //Borramos los csv y smkr
                         log.writeToLog("Eliminando fichero: " + filePath);
@@ -478,7 +485,7 @@ namespace TelviRel
                 //Confguramos el directorio con Todos FullControl
                 DirectoryInfo directoryInfo = new DirectoryInfo(directory);
                 DirectorySecurity directorySecurity = directoryInfo.GetAccessControl();
-                FileSystemAccessRule fileSystemAccessRule = new FileSystemAccessRule("Todos", FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow);
+                FileSystemAccessRule fileSystemAccessRule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.FullControl, InheritanceFlags.None, PropagationFlags.None, AccessControlType.Allow);
                 directorySecurity.AddAccessRule(fileSystemAccessRule);
                 directoryInfo.SetAccessControl(directorySecurity);
 
@@ -514,10 +521,9 @@ namespace TelviRel
                 *
                 * - Rights = SHARE_CHANGE_ACCESS = FA, SHARE_FULL_ACCESS = 1F01FF, SHARE_READ_ACCESS = 1200A9. The least restrictive right, "Full Control" or 1F01FF, will win.
                 *
-                * - AccountSid = el SID del usuario, traducido desde su nombre a un array binario.
+                * - AccountSid = el SID conocido del usuario Todos (S-1-1-0), en un array binario.
                 */
-                NTAccount account = new NTAccount("Todos"); //nombre usuario Todos
-                SecurityIdentifier sid = (SecurityIdentifier)account.Translate(typeof(SecurityIdentifier));
+                SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null); //usuario Todos, en cualquier idioma de Windows
                 byte[] sidArray = new byte[sid.BinaryLength];
                 sid.GetBinaryForm(sidArray, 0);
 

@@ -36,7 +36,7 @@ namespace Socrates.Tests
             File.WriteAllText("Data/vieja.tsn", "<transaccion>2</transaccion>");
             File.SetLastWriteTime("Data/vieja.tsn", DateTime.Now.AddDays(-11));
             ReadSessions sessions = new ReadSessions();
-            Assert.Equal(0, sessions.readDataDir("tsn"));
+            Assert.Equal(3, sessions.readDataDir("tsn"));
             Assert.True(File.Exists("Data/nueva.tsn"));
             Assert.False(File.Exists("Data/vieja.tsn"));
             standIn();
@@ -81,17 +81,20 @@ namespace Socrates.Tests
             File.WriteAllText("Temp/x.smklog", "log");
             File.WriteAllText("Temp/y.csv", "csv");
             File.WriteAllText("Temp/z.smkt", "telemetria");
+            File.WriteAllText("Temp/w.smkr", "repeticion");
             ReadSessions sessions = new ReadSessions();
             Assert.Equal(6, sessions.readLogFiles("", "csv"));
             Assert.Equal(3, sessions.readLogFiles("sfmlog", "smklog"));
+            Assert.Equal(3, sessions.readLogFiles("smkr", "csv"));
             Assert.True(File.Exists("Temp/x.smklog"));
+            Assert.False(File.Exists("Temp/w.smkr"));
             ftp();
             Assert.Equal(0, sessions.readLogFiles("sfmlog", "smklog"));
             Assert.Equal("log", File.ReadAllText(root + "/ftp/sfm/x.smklog"));
             Assert.True(File.Exists("Temp/z.smkt"));
             Assert.Equal(0, sessions.readLogFiles("smkr", "csv"));
             Assert.Equal("csv", File.ReadAllText(root + "/ftp/socrates/y.csv"));
-            Assert.Empty(Directory.GetFiles("Temp"));
+            Assert.Equal(new[] { "Temp/z.smkt" }, Directory.GetFiles("Temp"));
         }
 
         [Fact]
