@@ -28,10 +28,9 @@ namespace Socrates.Tests
             Assert.Equal("Eva", XML.getElement(xml.recuperaMemberSQLite(request), "STUDENT_NAME"));
             Assert.Equal(1L, sql("SELECT COUNT(*) FROM students"));
 
-            xml.anadeNuevoMemberSQLite(message("login2", "STUDENT_ID", "1002", "STUDENT_NAME", "Sol", "STUDENT_AGE", "20", "STUDENT_GENDER", "0",
-                "STUDENT_POSTAL_CODE", "28002", "STUDENT_PICTURE", "", "INSTRUCTOR_ID", "", "INSTRUCTOR_NAME", "", "INSTRUCTOR_PICTURE", ""),
-                message("login2", "STUDENT_FINGERPRINT", "FP-O", "INSTRUCTOR_FINGERPRINT", "", "SERIAL_NUMBER", "PSA1"));
             request = message("login2", "STUDENT_FINGERPRINT", "FP-O", "INSTRUCTOR_FINGERPRINT", "", "SERIAL_NUMBER", "PSA1");
+            xml.anadeNuevoMemberSQLite(message("login2", "STUDENT_ID", "1002", "STUDENT_NAME", "Sol", "STUDENT_AGE", "20", "STUDENT_GENDER", "0",
+                "STUDENT_POSTAL_CODE", "28002", "STUDENT_PICTURE", "", "INSTRUCTOR_ID", "", "INSTRUCTOR_NAME", "", "INSTRUCTOR_PICTURE", ""), request);
             xml.actFingerPrint(ref request, "1");
             Assert.Equal("1002", XML.getElement(request, "STUDENT_ID"));
             Assert.Equal("-1", XML.getElement(request, "INSTRUCTOR_ID"));
