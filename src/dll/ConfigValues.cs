@@ -273,7 +273,7 @@ namespace TelviRel
                 if (File.Exists("../../" + filePath)) {
                     filePath = "../../" + filePath;
                 } else {
-                    return 1;
+                    return (int)ErrorNum.JALTALOR_INI_NOT_FOUND;
                 }
             }
             string line;
@@ -396,7 +396,7 @@ namespace TelviRel
                 }
             }//while
             read.Close();
-            return 0;
+            return (int)ErrorNum.JALTALOR_OK;
         }
 
         /**
@@ -405,50 +405,50 @@ namespace TelviRel
          * */
         public int checkIniFile() {
             if (!this.hasDataDir) {
-                return 7;
+                return (int)ErrorNum.JALTALOR_WRONG_INI_NO_FOLDER;
             } else if (!this.hasEndPoint) {
-                return 8;
+                return (int)ErrorNum.JALTALOR_WRONG_INI_NO_ENDPOINT;
             } else if (!this.hasHost) {
                 // OP Host
-                return 9;
+                return (int)ErrorNum.JALTALOR_WRONG_INI_NO_HOST;
             }  else if (!this.hasFPService) {
                 // MVBB 
-                return 12; 
+                return (int)ErrorNum.JALTALOR_NO_FP_SERVICE; 
             } else if (!this.hasFPEndPoint) {
                 // OP EndP
-                return 13; 
+                return (int)ErrorNum.JALTALOR_NO_FP_END_POINT; 
             } else if (!this.hasDBFuncsEndPoint) {
                 // IN EndP
-                return 14; 
+                return (int)ErrorNum.JALTALOR_NO_DF_END_POINT; 
             } else if (!this.hasProsimuladorEndPoint) {
                 // PS EndP
-                return 15;
+                return (int)ErrorNum.JALTALOR_NO_PROSIMULADOR_END_POINT;
             } else if (!this.hasSessionPSEndPoint) {
                 // PSS EndP
-                return 16;
+                return (int)ErrorNum.JALTALOR_NO_SESSIONPS_END_POINT;
             }else if (!this.hasSFM_logsEndPoint) {
                 // SFM_logs EndP
-                return 17;
+                return (int)ErrorNum.JALTALOR_NO_SFMLOGS_END_POINT;
 			} else if (!this.hasDir) {
                 //Dir directory
-                return 18;
+                return (int)ErrorNum.JALTALOR_WRONG_DIR_REPLAY_TELEMETRY;
             } else if (!this.hasFTP) {
-                return 19;
+                return (int)ErrorNum.JALTALOR_WRONG_FTP_REPLAY_TELEMETRY;
             } else if (!this.hasFTP_user) {
-                return 20;
+                return (int)ErrorNum.JALTALOR_WRONG_FTP_USER_REPLAY_TELEMETRY;
             } else if (!this.hasFTP_pass) {
-                return 21;
+                return (int)ErrorNum.JALTALOR_WRONG_FTP_PASS_REPLAY_TELEMETRY;
             } else if (!this.hasSFMDir) {
                 //Dir directory
-                return 18;
+                return (int)ErrorNum.JALTALOR_WRONG_DIR_REPLAY_TELEMETRY;
             } else if (!this.hasSFMFTP) {
-                return 19;
+                return (int)ErrorNum.JALTALOR_WRONG_FTP_REPLAY_TELEMETRY;
             } else if (!this.hasSFMFTP_user) {
-                return 20;
+                return (int)ErrorNum.JALTALOR_WRONG_FTP_USER_REPLAY_TELEMETRY;
             } else if (!this.hasSFMFTP_pass) {
-                return 21;
+                return (int)ErrorNum.JALTALOR_WRONG_FTP_PASS_REPLAY_TELEMETRY;
             } else {
-                return 0;
+                return (int)ErrorNum.JALTALOR_OK;
             } 
         }
     }

@@ -175,9 +175,9 @@ namespace TelviRel
             log.openLogFile(false);
             try
             {
-                WMI WMI = new WMI();
+                WMI wmi = new WMI();
                 string[] arraymessage = { "updateSesionSQLite" };
-                WMI.dbFunc(arraymessage);
+                wmi.dbFunc(arraymessage);
                 log.writeToLog("FIN updateSesionSQLite");
             }
             catch (Exception e)
@@ -205,9 +205,9 @@ namespace TelviRel
             log.openLogFile(false);
             try
             {
-                WMI WMI = new WMI();
+                WMI wmi = new WMI();
                 string[] arraymessage = { "sendLogsSQLite" };
-                WMI.dbFunc(arraymessage);
+                wmi.dbFunc(arraymessage);
                 log.writeToLog("FIN sendLogsSQLite");
             }
             catch (Exception e)
@@ -343,7 +343,7 @@ namespace TelviRel
             int result = 0;
             try
             {
-                if (filePath == "" || filePath == "")
+                if (filePath == "")
                 {
                     throw new Exception("Parámetros vacíos");
                 }
@@ -543,9 +543,8 @@ namespace TelviRel
                 ManagementObject secDescriptor = new ManagementClass(new ManagementPath("Win32_SecurityDescriptor"), null);
                 secDescriptor["ControlFlags"] = (int)(ControlFlags.DiscretionaryAclPresent);
                 secDescriptor["DACL"] = new object[] { ace };
-                string p_n = sharedDirectory;
                 ManagementClass shareManager = new ManagementClass("Win32_Share");
-                ManagementObject share = new ManagementObject(shareManager.Path + ".Name='" + p_n + "'");
+                ManagementObject share = new ManagementObject(shareManager.Path + ".Name='" + sharedDirectory + "'");
                 share.InvokeMethod("SetShareInfo", new object[] { Int32.MaxValue, description, secDescriptor });
 
                 // Columna M del KB-3062591
@@ -559,7 +558,7 @@ namespace TelviRel
             catch (Exception e)
             {
                 log.writeToLog("Error generateSharedFolder:" + e);
-                result = 22;
+                result = (int)ErrorNum.JALTALOR_SHARED_FOLDER_GENERATION_ERROR;
             }
 
             log.closeLog();
@@ -656,7 +655,7 @@ namespace TelviRel
             catch (Exception e)
             {
                 log.writeToLog("Error copyFilesIntoSharedFolder:" + e);
-                result = 23;
+                result = (int)ErrorNum.JALTALOR_SHARED_FOLDER_COPY_FILES_ERROR;
             }
             log.closeLog();
             return result;
@@ -699,7 +698,7 @@ namespace TelviRel
             catch (Exception e)
             {
                 log.writeToLog("Error clearSharedFolder:" + e);
-                result = 24;
+                result = (int)ErrorNum.JALTALOR_SHARED_FOLDER_DELETE_FILES_ERROR;
             }
             log.closeLog();
             return result;
