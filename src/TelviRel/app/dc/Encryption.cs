@@ -24,11 +24,11 @@ namespace TelviRel
             return true;
         }
 
-        public static bool WriteUnencryptedFile(string content, string path)
+        public static bool WriteUnencryptedFile(string destinationPath, string path)
         {
             try
             {
-                File.WriteAllText(content, Encryption.DecryptStringFromBytes_Aes(File.ReadAllBytes(path), Encoding.UTF8.GetBytes(key_seed), Encoding.UTF8.GetBytes(IV_seed)));
+                File.WriteAllText(destinationPath, Encryption.DecryptStringFromBytes_Aes(File.ReadAllBytes(path), Encoding.UTF8.GetBytes(key_seed), Encoding.UTF8.GetBytes(IV_seed)));
             }
             catch (Exception e)
             {

@@ -45,7 +45,6 @@ namespace TelviRel
             this.xmlcontrol         = new XMLControl();
             this.cfg                = new ConfigValues();
             // We check if there is a config file and we read it for obtain the endPoint.
-            this.cfg.readConfigFile(this.cfg.getConfigFile());
             if (this.cfg.getConfigFile() != "")
             {
                 this.cfg.readConfigFile(this.cfg.getConfigFile());
@@ -124,7 +123,7 @@ namespace TelviRel
                         if (this.serviceName == "session_end4")
                         {
                             myLog.writeToLog("Refrescamos la sesión del usuario activo --------\n");
-                            String res = this.xmlcontrol.refreshUserActive();
+                            this.xmlcontrol.refreshUserActive();
                         }
                         myLog.writeToLog("serverResponse --------\n");
                         myLog.writeToLog(outMessageWs);
@@ -147,9 +146,9 @@ namespace TelviRel
                                     break;
                                 case "session_end4":
                                     myLog.writeToLog("Cerramos la sesión en base de datos...");
-                                    String sessionID4b = this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
+                                    this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
                                     myLog.writeToLog("Refrescamos la sesión del usuario activo --------\n");
-                                    String res      = this.xmlcontrol.refreshUserActive();
+                                    this.xmlcontrol.refreshUserActive();
                                     outMessageWs    = this.buildSessionEnd4ResponseNoConnect();
                                     break;
                             }
@@ -175,7 +174,7 @@ namespace TelviRel
                                 using (Stream data = response.GetResponseStream())
                                 using (var reader = new StreamReader(data))
                                 {
-                                    string text = reader.ReadToEnd();
+                                    reader.ReadToEnd();
                                 }
                                 myLog.writeToLog("Se ha registrado un error del tipo: " + httpResponse.StatusCode);
                                 myLog.closeLog();
@@ -193,8 +192,8 @@ namespace TelviRel
                                 outMessageWs = this.buildSessionBegin4ResponseNoConnect(sessionID4b);
                                 break;
                             case "session_end4":
-                                String sessionID4c = this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
-                                String res   = this.xmlcontrol.refreshUserActive();
+                                this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
+                                this.xmlcontrol.refreshUserActive();
                                 outMessageWs = this.buildSessionEnd4ResponseNoConnect();
                                 break;
                         }
@@ -264,15 +263,15 @@ namespace TelviRel
                         case "session_end2":
                             myLog.writeToLog("xmlOut\n" + xmlOut);
                             myLog.writeToLog("Finalizamos la sesión en base de datos...");
-                            String sessionID2 = this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
+                            this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
                             outMessageWs = this.buildSessionEndResponseNoConnect();
                             break;
                         case "session_end4":
                             myLog.writeToLog("xmlOut\n" + xmlOut);
                             myLog.writeToLog("Finalizamos la sesión en base de datos...");
-                            String sessionID42 = this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
+                            this.xmlcontrol.creaSesionSQLite(xmlOut, "session_end", this.message);
                             outMessageWs       = this.buildSessionEnd4ResponseNoConnect();
-                            String resU        = this.xmlcontrol.refreshUserActive();
+                            this.xmlcontrol.refreshUserActive();
                             break;
                         case "save_student_picture":
                             myLog.writeToLog("Guardo la foto del alumno...");
@@ -296,7 +295,7 @@ namespace TelviRel
             if (callback != null) callback(outMessage);
         }
 
-#region Metodomos auxiliares
+#region Métodos auxiliares
         /*
          * Método para enviar por socket a la máquina de fingerprint para ejecutar el WS que actualiza los usuarios.
          */
@@ -358,11 +357,9 @@ namespace TelviRel
                     "</SOAP-ENV:Body>" +
                 "</SOAP-ENV:Envelope>";
 
-                String membersList      = "";
-                membersList             = simpleSocketMessage(messageToFpStation);
+                String membersList      = simpleSocketMessage(messageToFpStation);
                 myLog.writeToLog("membersList: " + membersList);
                 this.xmlcontrol.insertMembers(membersList);
-                inputText               = membersList;
             }
             catch (Exception e)
             {
@@ -572,6 +569,6 @@ namespace TelviRel
             String version = "1.201506091100";
             return version;
         }
-#endregion Metodomos auxiliares
+#endregion Métodos auxiliares
 	}
 }

@@ -89,10 +89,10 @@ namespace TelviRel
             log.writeToLog(studentsList);
             log.closeLog();
 
-            XmlDocument mngMeMembers = new XmlDocument();
-            mngMeMembers.LoadXml(studentsList);
+            XmlDocument xmlMembers = new XmlDocument();
+            xmlMembers.LoadXml(studentsList);
 
-            XmlNodeList memberList = mngMeMembers.GetElementsByTagName("member");
+            XmlNodeList memberList = xmlMembers.GetElementsByTagName("member");
             foreach (XmlNode member in memberList)
             {
                 string id = member.ChildNodes[0].InnerText;
@@ -525,7 +525,7 @@ namespace TelviRel
             WMI wmi = new WMI();
             wmi.dbFunc(transac);
 
-            string sessionId = "";
+            string studentId = "";
 
             // Recoger respuesta
             string file = "./Data/Socrates/saveStudentPictureResponse.xml";
@@ -539,8 +539,8 @@ namespace TelviRel
             XmlDocument xmlRequest = new XmlDocument();
             xmlRequest.LoadXml(request);
 
-            XmlNodeList sess_msg = xmlRequest.GetElementsByTagName("STUDENT_ID");
-            sessionId = sess_msg.Item(0).InnerText;
+            XmlNodeList studentIdList = xmlRequest.GetElementsByTagName("STUDENT_ID");
+            studentId = studentIdList.Item(0).InnerText;
 
             if (File.Exists(file))
             {
@@ -550,7 +550,7 @@ namespace TelviRel
             log.closeLog();
 
 
-            return sessionId;
+            return studentId;
 
         }
 
@@ -777,7 +777,7 @@ namespace TelviRel
                     for (int l = 0; l < lecsList.Length; l++)
                     {
                         // cada lectura es la formativa....
-                        string lecture = guest_formative_plan = "<?xml version=\"1.0\"?><LECTURE>" + lecsList[l] + "</LECTURE>";
+                        string lecture = "<?xml version=\"1.0\"?><LECTURE>" + lecsList[l] + "</LECTURE>";
                         log.writeToLog(lecture);
 
                         XmlDocument xmlLecture = new XmlDocument();
@@ -796,7 +796,7 @@ namespace TelviRel
                                                     "<HIDE_RESULTS xsi:type=\"xsd:boolean\">false</HIDE_RESULTS>";
                         for (int u = 1; u < unitsList.Length; u++)
                         {
-                            string Unit =String.Concat(  "<UNIT xsi:type=\"tns:unit\">",
+                            string unit = String.Concat(  "<UNIT xsi:type=\"tns:unit\">",
                                                             "<UNIT_STATE xsi:type=\"xsd:int\">0</UNIT_STATE>",
                                                             "<UNIT_ID xsi:type=\"xsd:int\">", unitsList[u], "</UNIT_ID>",
                                                             "<UNIT_CALIFICATION xsi:type=\"xsd:int\">0</UNIT_CALIFICATION>",
@@ -806,7 +806,7 @@ namespace TelviRel
                                                             "<UNIT_OBJECTIVES xsi:type=\"xsd:int\">0</UNIT_OBJECTIVES>",
                                                             "<UNIT_OBJECTIVESMAX xsi:type=\"xsd:int\">0</UNIT_OBJECTIVESMAX>",
                                                         "</UNIT>");
-                            formUnit += Unit; 
+                            formUnit += unit; 
                         }
                         formUnit += "</LECTURE>";
                         lectures += formUnit;
